@@ -64,7 +64,7 @@ namespace Common.Archiver
             }
         }
         
-        public ExtractWorker(string compressedPath, string extractLocation)
+        public ExtractWorker(string compressedPath, string extractLocation) : this()
         {
             this.compressedPath = compressedPath;
             this.extractLocation = extractLocation;

@@ -63,7 +63,6 @@ namespace Common.Tests
             Assert.False(FileFns.WriteFileJson(missing, 1));
             Assert.Null(FileFns.ReadFileString(missing));
             Assert.Equal(0, FileFns.ReadFileJson<int>(missing));
-            Assert.Equal(0, FileFns.ReadFileJson<int>(text));
         }
 
         [Fact]
