@@ -33,7 +33,7 @@ namespace Common.Archiver
             }          
             public string current_file { set; get; }
             public int current_idx { set; get; }
-            public double percent { get => (current_idx * 100d) / total; }
+            public double percent { get => total > 0 ? (current_idx * 100d) / total : 100d; }
             public int total { set; get; }           
         }
         public class ExtractStateEventArgs : EventArgs
@@ -98,28 +98,35 @@ namespace Common.Archiver
                 return;
             }
             FileInfo file = new FileInfo(compressedPath);
-            if (compressedPath.EndsWith(".part1.rar")
-                || compressedPath.EndsWith(".part01.rar")
-                || compressedPath.EndsWith(".part001.rar"))
+            try
             {
-                string name = file.Name.Substring(0, file.Name.Length - file.Extension.Length);
-                string name2 = name.Substring(0, name.LastIndexOf(".part")) + ".part*.rar";
-                foreach (string file2 in Directory.GetFiles(file.DirectoryName, name2))
+                if (compressedPath.EndsWith(".part1.rar")
+                    || compressedPath.EndsWith(".part01.rar")
+                    || compressedPath.EndsWith(".part001.rar"))
                 {
-                    fileCount += ExtractCMDHelper.Count(file2);
+                    string name = file.Name.Substring(0, file.Name.Length - file.Extension.Length);
+                    string name2 = name.Substring(0, name.LastIndexOf(".part")) + ".part*.rar";
+                    foreach (string file2 in Directory.GetFiles(file.DirectoryName, name2))
+                    {
+                        fileCount += ExtractCMDHelper.Count(file2);
+                    }
                 }
+                else
+                {
+                    fileCount = ExtractCMDHelper.Count(compressedPath);
+                }
+
+                if (!File.Exists(ExtractCMDHelper.rar_exec_path))
+                    throw new Exception("NOT_FOUND_SERVICE");
             }
-            else
+            catch (Exception)
             {
-                fileCount = ExtractCMDHelper.Count(compressedPath);
+                this.State = ExtractResult.ERROR;
+                return;
             }
-
-            if (!File.Exists(ExtractCMDHelper.rar_exec_path))
-                throw new Exception("NOT_FOUND_SERVICE");
-
 
             this.State = ExtractResult.EXTRACTING;
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo.FileName = ExtractCMDHelper.rar_exec_path;
             process.StartInfo.Arguments = $"x -y \"{compressedPath}\" \"{extractLocation}\"";
             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -145,11 +152,17 @@ namespace Common.Archiver
                 this.currentFileIdx++;
 
                 if (this.currentFileIdx >= fileCount)//incase overflow max
-                    currentFileIdx = fileCount - 1;
+                    currentFileIdx = Math.Max(fileCount - 1, 0);
 
                 OnProgressUpdated(this.currentFileIdx, this.fileCount, currentMsg);
 
 
+            }
+            process.WaitForExit();
+            if (process.ExitCode != 0)
+            {
+                this.State = ExtractResult.ERROR;
+                return;
             }
             this.currentFileIdx = fileCount;
             this.currentMsg = "OK!";

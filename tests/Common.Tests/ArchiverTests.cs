@@ -76,10 +76,17 @@ namespace Common.Tests
         }
 
         [Fact]
-        public void MissingArchiveEndsInError()
+        public void FailedExtractionEndsInError()
         {
             Assert.Equal(ExtractResult.ERROR, Extract(Path.Combine(dir, "missing.rar")).State);
             Assert.Equal(new[] { ExtractResult.ERROR }, states);
+
+            string truncated = Path.Combine(dir, "truncated.rar");
+            File.WriteAllBytes(truncated, File.ReadAllBytes(Path.Combine(data, "patch.rar"))[..100]);
+            Assert.Equal(ExtractResult.ERROR, Extract(truncated).State);
+
+            ExtractCMDHelper.rar_exec_path = Path.Combine(dir, "unrar");
+            Assert.Equal(ExtractResult.ERROR, Extract(Path.Combine(data, "patch.rar")).State);
         }
     }
 }
