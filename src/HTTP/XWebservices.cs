@@ -84,13 +84,13 @@ namespace Common.HTTP
                     }
                     //convert to type T here
                     T responseData = JsonConvert.DeserializeObject<T>(data);
-                    OnRequestCompleted(this, new RequestCompletedEventArgs(responseData));
+                    OnRequestCompleted?.Invoke(this, new RequestCompletedEventArgs(responseData));
                 }
             }
             catch (Exception)
             {
                 RequestCompletedEventArgs request = new RequestCompletedEventArgs();
-                OnRequestCompleted(this, request);
+                OnRequestCompleted?.Invoke(this, request);
             }
         }
 

@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -92,6 +93,9 @@ namespace Common.Tests
             got = Await<Wallet>(ws => ws.Get($"http://127.0.0.1:{FreePort()}/"));
             Assert.False(got.isSuccess);
             Assert.Null(got.response);
+
+            new XWebServices<Wallet>().Get($"http://127.0.0.1:{FreePort()}/"); // with no handler, must not bring the process down
+            Thread.Sleep(500);
         }
 
         [Fact]
