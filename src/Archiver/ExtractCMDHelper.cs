@@ -23,7 +23,7 @@ namespace Common.Archiver
             if (!path.EndsWith(".rar"))
                 throw new Exception("INVALID_RAR");
 
-            Process process = new Process()
+            using Process process = new Process()
             {
                 StartInfo =
                     {
@@ -49,7 +49,7 @@ namespace Common.Archiver
             if (!path.EndsWith(".rar"))
                 throw new Exception("INVALID_RAR");
 
-            Process process = new Process()
+            using Process process = new Process()
             {
                 StartInfo =
                 {

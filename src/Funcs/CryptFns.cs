@@ -43,14 +43,14 @@ namespace Common.Funcs
 
         public static String Base64Encode(String plainText)
         {
-            var plainTextBytes = System.Text.Encoding.ASCII.GetBytes(plainText);
+            var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(plainText);
             return System.Convert.ToBase64String(plainTextBytes);
         }
 
         public static String Base64Decode(String base64EncodedData)
         {
             var base64EncodedBytes = System.Convert.FromBase64String(base64EncodedData);
-            return System.Text.Encoding.ASCII.GetString(base64EncodedBytes);
+            return System.Text.Encoding.UTF8.GetString(base64EncodedBytes);
         }
 
         private static readonly byte[] salt = Encoding.ASCII.GetBytes("SALT_PLACEHOLDER");

@@ -21,7 +21,7 @@ namespace Common.Funcs
                 {
                     process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     process.StartInfo.CreateNoWindow = true;
-                    process.StartInfo.RedirectStandardOutput = true;
+                    process.StartInfo.RedirectStandardOutput = false;
                     process.StartInfo.UseShellExecute = false;
                 }
                 process.Start();
