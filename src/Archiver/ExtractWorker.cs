@@ -105,10 +105,10 @@ namespace Common.Archiver
                     || compressedPath.EndsWith(".part001.rar"))
                 {
                     string name = file.Name.Substring(0, file.Name.Length - file.Extension.Length);
-                    string name2 = name.Substring(0, name.LastIndexOf(".part")) + ".part*.rar";
-                    foreach (string file2 in Directory.GetFiles(file.DirectoryName, name2))
+                    string partsPattern = name.Substring(0, name.LastIndexOf(".part")) + ".part*.rar";
+                    foreach (string partPath in Directory.GetFiles(file.DirectoryName, partsPattern))
                     {
-                        fileCount += ExtractCMDHelper.Count(file2);
+                        fileCount += ExtractCMDHelper.Count(partPath);
                     }
                 }
                 else
@@ -143,10 +143,10 @@ namespace Common.Archiver
                 
                 currentMsg = line.Replace("\b", "").Replace("Extracting from ", "").Replace("Extracting ", "").Trim();
 
-                int num = currentMsg.IndexOf(" ");
-                if (num > 0)
+                int spaceIdx = currentMsg.IndexOf(" ");
+                if (spaceIdx > 0)
                 {
-                    currentMsg = currentMsg.Substring(0, num);
+                    currentMsg = currentMsg.Substring(0, spaceIdx);
                 }
 
                 this.currentFileIdx++;
