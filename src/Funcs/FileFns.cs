@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using System.IO;
 using System.Reflection;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace Common.Funcs
 {
@@ -115,17 +114,17 @@ namespace Common.Funcs
             return log;
         }
 
-        public static bool DeleteFile(string v)
+        public static bool DeleteFile(string path)
         {
             try
             {
-                if (File.Exists(v))
+                if (File.Exists(path))
                 {
-                    File.Delete(v);
+                    File.Delete(path);
                     return true;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             { }
             return false;
         }
@@ -137,7 +136,7 @@ namespace Common.Funcs
                 File.Copy(src, dst, true);
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             { }
             return false;
         }

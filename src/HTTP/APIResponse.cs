@@ -1,4 +1,3 @@
-using Common.HTTP;
 using System;
 
 namespace Common.HTTP
