@@ -21,7 +21,7 @@ namespace Common.HTTP
                 }
                
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return default;
             }     
@@ -89,8 +89,7 @@ namespace Common.HTTP
             }
             catch (Exception)
             {
-                RequestCompletedEventArgs request = new RequestCompletedEventArgs();
-                OnRequestCompleted?.Invoke(this, request);
+                OnRequestCompleted?.Invoke(this, new RequestCompletedEventArgs());
             }
         }
 
