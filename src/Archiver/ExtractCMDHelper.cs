@@ -63,9 +63,7 @@ namespace Common.Archiver
             };
 
             process.Start();
-            string res = process.StandardOutput.ReadToEnd();
-            string[] arrFiles = res.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-            return arrFiles.Length;
+            return process.StandardOutput.ReadToEnd().Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries).Length;
 
         }
     }
